@@ -51,7 +51,7 @@ namespace OutlookAddressbookReader
                 sn = "4";
                 Microsoft.Office.Interop.Outlook.Application oApp = null;
                 sn = "5";
-                oApp = Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("0006F03A-0000-0000-C000-000000000046"))) as Microsoft.Office.Interop.Outlook.Application;
+                oApp = Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("0006F03A-0000-0000-C000-000000000046"))) as Microsoft.Office.Interop.Outlook.Application;
                 sn = "6";
                 // This requires an open Outlook explorer window, because its current folder
                 // decides which store is read.
@@ -152,7 +152,7 @@ namespace OutlookAddressbookReader
         private static Outlook.AddressList GetGlobalAddressList(Outlook.Store store)
         {
             Microsoft.Office.Interop.Outlook.Application oApp = null;
-            oApp = Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("0006F03A-0000-0000-C000-000000000046"))) as Microsoft.Office.Interop.Outlook.Application;
+            oApp = Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("0006F03A-0000-0000-C000-000000000046"))) as Microsoft.Office.Interop.Outlook.Application;
             string GLOBAL_ADDRESS_LIST = "http://schemas.microsoft.com/mapi/proptag/0x3D150102";
             if (store == null)
             {
