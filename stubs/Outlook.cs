@@ -196,7 +196,7 @@ namespace Microsoft.Office.Interop.Outlook
 		public PropertyAccessor PropertyAccessor { get { return new PropertyAccessorClass(GlobalAddressList); } }
 	}
 
-	// Reads the one property that the programs ask for: the address-book id of the store's or list's global address list.
+	// Reads the one property that the programs ask for: the address-book id of an address list (a store's is its global address list's).
 	class PropertyAccessorClass : PropertyAccessor
 	{
 		readonly string addressList;
