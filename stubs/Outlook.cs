@@ -14,6 +14,8 @@ namespace Microsoft.Office.Interop.Outlook
 {
 	public enum OlItemType { olMailItem }
 
+	public enum OlMailRecipientType { olOriginator, olTo, olCC, olBCC }
+
 	public enum OlExchangeStoreType { olPrimaryExchangeMailbox, olNotExchange }
 
 	public enum OlAddressListType { olExchangeGlobalAddressList, olOutlookAddressBook }
@@ -152,6 +154,7 @@ namespace Microsoft.Office.Interop.Outlook
 	{
 		public string Subject { get; set; }
 		public string Body;
+		public bool Html;
 		public readonly List<SafeRecipientClass> Recipients = new List<SafeRecipientClass>();
 		readonly AttachmentsClass attachments = new AttachmentsClass();
 		public Attachments Attachments { get { return attachments; } }
@@ -174,8 +177,16 @@ namespace Microsoft.Office.Interop.Outlook
 
 		string Text()
 		{
-			return "To: " + string.Join("; ", Recipients.Select(r => r.Address ?? r.Name)) + "\nSubject: " + Subject + "\n"
+			return Addresses("To", OlMailRecipientType.olTo) + Addresses("Cc", OlMailRecipientType.olCC) + Addresses("Bcc", OlMailRecipientType.olBCC)
+				+ "Subject: " + Subject + "\n" + (Html ? "Content-Type: text/html\n" : "")
 				+ string.Concat(attachments.Select(a => "Attachment: " + a + "\n")) + "\n" + Body;
+		}
+
+		// A header line with the recipients of one type; none for Cc or Bcc without such recipients.
+		string Addresses(string header, OlMailRecipientType type)
+		{
+			string[] addresses = Recipients.Where(r => r.Type == (int)type).Select(r => r.Address ?? r.Name).ToArray();
+			return addresses.Length > 0 || type == OlMailRecipientType.olTo ? header + ": " + string.Join("; ", addresses) + "\n" : "";
 		}
 	}
 

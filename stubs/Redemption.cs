@@ -13,6 +13,7 @@ namespace Redemption
 		object Item { set; }
 		SafeRecipients Recipients { get; }
 		string Body { set; }
+		string HTMLBody { set; }
 		void Send();
 	}
 
@@ -27,6 +28,7 @@ namespace Redemption
 	public interface SafeRecipient
 	{
 		void Resolve(bool showDialog);
+		int Type { set; }
 	}
 
 	class SafeMailItemClass : SafeMailItem
@@ -35,6 +37,7 @@ namespace Redemption
 		public object Item { set { item = Registry.Unwrap<MailItemClass>(value); } }
 		public SafeRecipients Recipients { get { return Registry.Wrap<SafeRecipients>(new SafeRecipientsClass(item.Recipients)); } }
 		public string Body { set { item.Body = value; } }
+		public string HTMLBody { set { item.Body = value; item.Html = true; } }
 		public void Send() { item.Send(); }
 	}
 
@@ -56,6 +59,7 @@ namespace Redemption
 	class SafeRecipientClass : SafeRecipient
 	{
 		public string Name, Address;
+		public int Type { get; set; } = (int)OlMailRecipientType.olTo;
 		public void Resolve(bool showDialog) { Address = Mailbox.Resolve(Name); }
 	}
 }

@@ -72,9 +72,8 @@ namespace TaldaRia
 						string emneSub = subject;
 						string txtbody = data;
 						string attachments = attachementlist;
-						// Empty entries from a trailing or doubled ';' are skipped when attaching,
-						// but the recipient lists get no such check, so an empty "to" line still
-						// adds one empty recipient.
+						// Empty entries from a trailing or doubled ';' or an empty line are skipped,
+						// both when attaching and when adding recipients.
 						string[] vedlegg = attachementlist.Split(';');
 						string toData = to;
 						string[] toList = to.Split(';');
@@ -105,11 +104,21 @@ namespace TaldaRia
 							if (debugFil) Console.WriteLine("5.3a");
 							Redemption.SafeRecipients safeRecipients = OutlookSafeMailItem.Recipients;
 							List<Redemption.SafeRecipient> liste = new List<Redemption.SafeRecipient>();
-							foreach(string item in toList){
+							foreach(string item in toList) if (item!=""){
 								Console.WriteLine("To:" + item);
 								// Recipients are collected first and resolved afterwards, so each
 								// Add is done before any Resolve.
 								liste.Add(safeRecipients.Add(item));
+							}
+							foreach(string item in ccList) if (item!=""){
+								Console.WriteLine("Cc:" + item);
+								liste.Add(safeRecipients.Add(item));
+								liste.Last().Type = (int)OlMailRecipientType.olCC;
+							}
+							foreach(string item in bccList) if (item!=""){
+								Console.WriteLine("Bcc:" + item);
+								liste.Add(safeRecipients.Add(item));
+								liste.Last().Type = (int)OlMailRecipientType.olBCC;
 							}
 							foreach(Redemption.SafeRecipient item in liste){
 								item.Resolve(false);
@@ -138,7 +147,8 @@ namespace TaldaRia
 							
 							if (debugFil) Console.WriteLine("5.5");
 							OutlookMailItem.Subject = emneSub;
-							OutlookSafeMailItem.Body = txtbody;
+							if (convertHTML) OutlookSafeMailItem.HTMLBody = txtbody;
+							else OutlookSafeMailItem.Body = txtbody;
 
 							if (debugFil) Console.WriteLine("6");
 							if (preview)
@@ -228,10 +238,9 @@ namespace TaldaRia
 					
 					if (beskjed) Console.WriteLine("Kunne ikke starte Outlook!");
 					
-					// This name is appended to the input path with no separator, unlike the ".log"
-					// file used elsewhere.
-					StreamWriter streamwriter0 = new StreamWriter(path + "mailLogg.txt", false, System.Text.Encoding.ASCII);
-					streamwriter0.Write("OK\r\n");
+					// The failure goes to the same ".log" that the caller checks.
+					StreamWriter streamwriter0 = new StreamWriter(path + ".log", false, System.Text.Encoding.ASCII);
+					streamwriter0.Write("Error\r\nKunne ikke starte Outlook!\r\n");
 					streamwriter0.Close();
 					ret = false;
 				}
