@@ -69,13 +69,9 @@ namespace TaldaRia
 						string data = file.ReadToEnd();
 						file.Close();
 
-						string emneSub = subject;
-						string txtbody = data;
-						string attachments = attachementlist;
 						// Empty entries from a trailing or doubled ';' or an empty line are skipped,
 						// both when attaching and when adding recipients.
 						string[] vedlegg = attachementlist.Split(';');
-						string toData = to;
 						string[] toList = to.Split(';');
 						string[] ccList = cc.Split(';');
 						string[] bccList = bcc.Split(';');
@@ -146,9 +142,9 @@ namespace TaldaRia
 							
 							
 							if (debugFil) Console.WriteLine("5.5");
-							OutlookMailItem.Subject = emneSub;
-							if (convertHTML) OutlookSafeMailItem.HTMLBody = txtbody;
-							else OutlookSafeMailItem.Body = txtbody;
+							OutlookMailItem.Subject = subject;
+							if (convertHTML) OutlookSafeMailItem.HTMLBody = data;
+							else OutlookSafeMailItem.Body = data;
 
 							if (debugFil) Console.WriteLine("6");
 							if (preview)
