@@ -235,9 +235,9 @@ namespace TaldaRia
 					if (beskjed) Console.WriteLine("Kunne ikke starte Outlook!");
 					
 					// The failure goes to the same ".log" that the caller checks.
-					StreamWriter streamwriter0 = new StreamWriter(path + ".log", false, System.Text.Encoding.ASCII);
-					streamwriter0.Write("Error\r\nKunne ikke starte Outlook!\r\n");
-					streamwriter0.Close();
+					StreamWriter ControlFile = new StreamWriter(path + ".log", false, System.Text.Encoding.ASCII);
+					ControlFile.Write("Error\r\nKunne ikke starte Outlook!\r\n");
+					ControlFile.Close();
 					ret = false;
 				}
 			}
