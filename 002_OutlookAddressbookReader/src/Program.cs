@@ -78,7 +78,7 @@ namespace OutlookAddressbookReader
                         int iCount = 0;
                         Console.WriteLine(sPath + @"OutlookItems.txt");
                         sn = "13";
-                        using (StreamWriter oFile2 = new StreamWriter(sPath + @"OutlookItems.txt"))
+                        using (StreamWriter oItemsFile = new StreamWriter(sPath + @"OutlookItems.txt"))
                         {
                             sn = "14";
                             foreach (Microsoft.Office.Interop.Outlook.AddressEntry e in oAddr.OfType<Microsoft.Office.Interop.Outlook.AddressEntry>())
@@ -100,7 +100,7 @@ namespace OutlookAddressbookReader
                                     sMessage = sMessage + e.GetExchangeUser().BusinessTelephoneNumber + "\t";
                                     sMessage = sMessage + e.GetExchangeUser().MobileTelephoneNumber + "\t";
                                     sMessage = sMessage + e.GetExchangeUser().PrimarySmtpAddress;
-                                    oFile2.WriteLine(sMessage);
+                                    oItemsFile.WriteLine(sMessage);
                                     iCount++;
                                 }
                                 catch (Exception ex)
@@ -115,15 +115,15 @@ namespace OutlookAddressbookReader
                             }
                         }
                         sn = "15";
-                        using (StreamWriter oFile2 = new StreamWriter(sPath + @"OutlookItemsOk.txt"))
+                        using (StreamWriter oOkFile = new StreamWriter(sPath + @"OutlookItemsOk.txt"))
                         {
                             sn = "16";
-                            oFile2.WriteLine("ok:" + DateTime.Now.ToString());
+                            oOkFile.WriteLine("ok:" + DateTime.Now.ToString());
                             if (args.Length > 0)
-                                oFile2.WriteLine(args[0]);
+                                oOkFile.WriteLine(args[0]);
                             if (args.Length > 1)
-                                oFile2.WriteLine(args[1]);
-                            oFile2.WriteLine(System.Reflection.Assembly.GetExecutingAssembly().Location);
+                                oOkFile.WriteLine(args[1]);
+                            oOkFile.WriteLine(System.Reflection.Assembly.GetExecutingAssembly().Location);
                         }
 
                     }
