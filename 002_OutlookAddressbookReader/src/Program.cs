@@ -87,7 +87,6 @@ namespace OutlookAddressbookReader
                                 // silently, and they are not counted.
                                 try
                                 {
-                                    bool bFundet = true;
                                     string sMessage = "";
                                     // Each line has eight tab-separated fields: name, "last,
                                     // first", company, office, "postcode city", business phone,
@@ -103,7 +102,7 @@ namespace OutlookAddressbookReader
                                     oItemsFile.WriteLine(sMessage);
                                     iCount++;
                                 }
-                                catch (Exception ex)
+                                catch (Exception)
                                 {
                                 }
                                 // Test mode stops after 101 written lines. It needs "Test" as the
